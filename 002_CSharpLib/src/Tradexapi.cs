@@ -157,7 +157,7 @@ namespace CSharpLib
                 }
                 else
                 {
-                    return new ReturnedStatus(true, TradeAPIErrors.NULL_ERROR, null);
+                    return new ReturnedStatus(true, TradeAPIErrors.API_no_error, null);
                 }
             }
         }
@@ -186,11 +186,11 @@ namespace CSharpLib
                 clientOrderID = null;
                 ReturnedStatus status = new ReturnedStatus();
                 status.IsSuccess = true;
-                // Only these four types are accepted. Anything else returns INVALID_ORDER_TYPE
+                // Only these four types are accepted. Anything else returns API_unknown_order_type
                 // before a seed is used.
                 if (!((orderType == OrderTypes.LIMIT) || (orderType == OrderTypes.MARKET) || (orderType == OrderTypes.STOP_LIMIT) || (orderType == OrderTypes.STOP_MARKET)))
                 {
-                    return new ReturnedStatus(false, TradeAPIErrors.INVALID_ORDER_TYPE);
+                    return new ReturnedStatus(false, TradeAPIErrors.API_unknown_order_type);
                 }
                 string HF = TranslateHedgeFlag(hedgeFlag);
                 string OCflag = TranslateOCFlag(OC);
@@ -250,13 +250,13 @@ namespace CSharpLib
                     }
                     else
                     {
-                        status.Error = TradeAPIErrors.NOT_CONNECT_TO_TRADING_HOST;
+                        status.Error = TradeAPIErrors.API_not_connected;
                         status.IsSuccess = false;
                     }
                 }
                 catch (Exception)
                 {
-                    status.Error = TradeAPIErrors.NOT_CONNECT_TO_TRADING_HOST;
+                    status.Error = TradeAPIErrors.API_not_connected;
                     status.IsSuccess = false;
                 }
                 if (!status.IsSuccess)
@@ -285,7 +285,7 @@ namespace CSharpLib
                 status.IsSuccess = true;
                 if (!((orderType == OrderTypes.LIMIT) || (orderType == OrderTypes.MARKET) || (orderType == OrderTypes.STOP_LIMIT) || (orderType == OrderTypes.STOP_MARKET)))
                 {
-                    return new ReturnedStatus(false, TradeAPIErrors.INVALID_ORDER_TYPE);
+                    return new ReturnedStatus(false, TradeAPIErrors.API_unknown_order_type);
                 }
                 string HF=string.Empty;
                 if (hedgeFlags.Count() > 0)
@@ -301,7 +301,7 @@ namespace CSharpLib
                 }
                 else
                 {
-                    return new ReturnedStatus(false, TradeAPIErrors.NO_HEDGEFLAG, "No hedge flag is given.");
+                    return new ReturnedStatus(false, TradeAPIErrors.API_custom_message, "No hedge flag is given.");
                 }
                 string OCflag=string.Empty;
                 if (OCs.Count() > 0)
@@ -317,7 +317,7 @@ namespace CSharpLib
                 }
                 else
                 {
-                    return new ReturnedStatus(false, TradeAPIErrors.NO_HEDGEFLAG, "No OpenClose flag is given.");
+                    return new ReturnedStatus(false, TradeAPIErrors.API_custom_message, "No OpenClose flag is given.");
                 }
                 try
                 {
@@ -370,13 +370,13 @@ namespace CSharpLib
                     }
                     else
                     {
-                        status.Error = TradeAPIErrors.NOT_CONNECT_TO_TRADING_HOST;
+                        status.Error = TradeAPIErrors.API_not_connected;
                         status.IsSuccess = false;
                     }
                 }
                 catch (Exception)
                 {
-                    status.Error = TradeAPIErrors.NOT_CONNECT_TO_TRADING_HOST;
+                    status.Error = TradeAPIErrors.API_not_connected;
                     status.IsSuccess = false;
                 }
                 if (!status.IsSuccess)
@@ -423,13 +423,13 @@ namespace CSharpLib
                     }
                     else
                     {
-                        status.Error = TradeAPIErrors.NOT_CONNECT_TO_TRADING_HOST;
+                        status.Error = TradeAPIErrors.API_not_connected;
                         status.IsSuccess = false;
                     }
                 }
                 catch (Exception)
                 {
-                    status.Error = TradeAPIErrors.NOT_CONNECT_TO_TRADING_HOST;
+                    status.Error = TradeAPIErrors.API_not_connected;
                     status.IsSuccess = false;
                 }
                 return status;
@@ -459,13 +459,13 @@ namespace CSharpLib
                     }
                     else
                     {
-                        status.Error = TradeAPIErrors.NOT_CONNECT_TO_TRADING_HOST;
+                        status.Error = TradeAPIErrors.API_not_connected;
                         status.IsSuccess = false;
                     }
                 }
                 catch (Exception)
                 {
-                    status.Error = TradeAPIErrors.NOT_CONNECT_TO_TRADING_HOST;
+                    status.Error = TradeAPIErrors.API_not_connected;
                     status.IsSuccess = false;
                 }
                 return status;
@@ -489,7 +489,7 @@ namespace CSharpLib
                     string key = exchangeName + "\\" + contractName + "\\" + contractDate;
                     if (!subscriptionCounts.TryGetValue(key, out count))
                     {
-                        return new ReturnedStatus(true, TradeAPIErrors.NULL_ERROR, null);
+                        return new ReturnedStatus(true, TradeAPIErrors.API_no_error, null);
                     }
 
                     count--;
@@ -510,7 +510,7 @@ namespace CSharpLib
                 }
                 else
                 {
-                    return new ReturnedStatus(true, TradeAPIErrors.NULL_ERROR, null);
+                    return new ReturnedStatus(true, TradeAPIErrors.API_no_error, null);
                 }
             }
         }
@@ -829,13 +829,13 @@ namespace CSharpLib
                 }
                 else
                 {
-                    status.Error = TradeAPIErrors.NOT_CONNECT_TO_TRADING_HOST;
+                    status.Error = TradeAPIErrors.API_not_connected;
                     status.IsSuccess = false;
                 }
             }
             catch (Exception)
             {
-                status.Error = TradeAPIErrors.NOT_CONNECT_TO_TRADING_HOST;
+                status.Error = TradeAPIErrors.API_not_connected;
                 status.IsSuccess = false;
             }
             return status;
@@ -858,13 +858,13 @@ namespace CSharpLib
                 }
                 else
                 {
-                    status.Error = TradeAPIErrors.NOT_CONNECT_TO_TRADING_HOST;
+                    status.Error = TradeAPIErrors.API_not_connected;
                     status.IsSuccess = false;
                 }
             }
             catch (Exception)
             {
-                status.Error = TradeAPIErrors.NOT_CONNECT_TO_TRADING_HOST;
+                status.Error = TradeAPIErrors.API_not_connected;
                 status.IsSuccess = false;
             }
             return status;
@@ -1925,7 +1925,7 @@ namespace CSharpLib
         {
             // Returns success without any action. Connections are opened only through ConnectTrade
             // and ConnectMarket.
-            return new ReturnedStatus(true, TradeAPIErrors.NULL_ERROR, string.Empty);
+            return new ReturnedStatus(true, TradeAPIErrors.API_no_error, string.Empty);
         }
 
         /// <summary>
@@ -1937,7 +1937,7 @@ namespace CSharpLib
         /// <param name="timeout">超时时间</param>
         public ReturnedStatus Login(string userID, string password, string newPassword, int timeout)
         {
-            return new ReturnedStatus(true, TradeAPIErrors.NULL_ERROR, string.Empty);
+            return new ReturnedStatus(true, TradeAPIErrors.API_no_error, string.Empty);
         }
 
         public void OTPResponse(string otp)
@@ -1967,12 +1967,12 @@ namespace CSharpLib
         /// </summary>
         public ReturnedStatus AmendOrder(string orderID, string traderAccount, string exchangeName, string contractName, string contractDate, OrderTypes orderType, int lots, string price1, string price2, Dictionary<string, string> options)
         {
-            return new ReturnedStatus(true, TradeAPIErrors.NULL_ERROR, string.Empty);
+            return new ReturnedStatus(true, TradeAPIErrors.API_no_error, string.Empty);
         }
 
         public ReturnedStatus CancelOrder(string orderID, Dictionary<string, string> options)
         {
-            return new ReturnedStatus(true, TradeAPIErrors.NULL_ERROR, string.Empty);
+            return new ReturnedStatus(true, TradeAPIErrors.API_no_error, string.Empty);
         }
         #endregion
 

@@ -1,0 +1,12 @@
+namespace TradingPlatformCommons.Data
+{
+    /// <summary>
+    /// The first member is zero, the value of an unset field.
+    /// </summary>
+    public enum PositionType
+    {
+        SPECULATION,
+        HEDGING,
+        ARBITRAGE
+    }
+}

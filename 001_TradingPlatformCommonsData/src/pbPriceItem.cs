@@ -1,0 +1,8 @@
+namespace Tradex.API.ProtoBufNet
+{
+    public class pbPriceItem
+    {
+        public uint Volume { get; set; }
+        public string Price { get; set; }
+    }
+}
