@@ -548,6 +548,7 @@ namespace CSharpLib
                     {
                         marketClient.Close();
                         itradeAPIListener.OnPriceDisconnected(this);
+                        marketClient = null;
                     }
                 }
                 else if (marketClient != null)
@@ -576,6 +577,12 @@ namespace CSharpLib
                                 // giving "#0000000010#KeepAlive\n".
                                 cmd = "#" + (ASCIIEncoding.UTF8.GetBytes(cmd).Length).ToString("0000000000") + "#" + cmd;
                                 byte[] byteArray = ASCIIEncoding.UTF8.GetBytes(cmd);
+                                // Cleared before sending, and set again by ProcessMarketMessage
+                                // when an ACKKeepAlive arrives. With timeForKeepAlive at 5, the
+                                // gateway has 5 seconds to answer before the connection is closed
+                                // and rebuilt.
+                                isMarketConnectedByCheck = false;
+                                timeOutOfMarket = DateTime.Now.AddSeconds(timeForKeepAlive);
                                 if (marketStream != null)
                                 {
                                     lock (marketStream)
@@ -583,12 +590,6 @@ namespace CSharpLib
                                         marketStream.Write(byteArray, 0, byteArray.Length);
                                     }
                                 }
-                                // Cleared before sleeping, and set again by ProcessMarketMessage
-                                // when an ACKKeepAlive arrives. With timeForKeepAlive at 5, the
-                                // gateway has 5 seconds to answer before the connection is closed
-                                // and rebuilt.
-                                isMarketConnectedByCheck = false;
-                                timeOutOfMarket = DateTime.Now.AddSeconds(timeForKeepAlive);
                                 Thread.Sleep(timeForKeepAlive * 1000);
                                 if (!isMarketConnectedByCheck)
                                 {
@@ -685,6 +686,7 @@ namespace CSharpLib
                     {
                         tradeClient.Close();
                         itradeAPIListener.OnHostDisconnected(this);
+                        tradeClient = null;
                     }
                 }
                 else if (tradeClient != null)
@@ -705,6 +707,11 @@ namespace CSharpLib
                                 string cmd = "KeepAlive\n";
                                 cmd = "#" + (ASCIIEncoding.UTF8.GetBytes(cmd).Length).ToString("0000000000") + "#" + cmd;
                                 byte[] byteArray = ASCIIEncoding.UTF8.GetBytes(cmd);
+                                // Cleared before sending, and set again by ProcessTradeMessage on
+                                // ACKKeepAlive. If no ACK arrives within timeForKeepAlive seconds,
+                                // the client is closed and rebuilt.
+                                isTradeConnectedByCheck = false;
+                                timeOutOfTrade = DateTime.Now.AddSeconds(timeForKeepAlive);
                                 if (tradeStream != null)
                                 {
                                     lock (tradeStream)
@@ -712,11 +719,6 @@ namespace CSharpLib
                                         tradeStream.Write(byteArray, 0, byteArray.Length);
                                     }
                                 }
-                                // Cleared before sleeping, and set again by ProcessTradeMessage on
-                                // ACKKeepAlive. If no ACK arrives within timeForKeepAlive seconds,
-                                // the client is closed and rebuilt.
-                                isTradeConnectedByCheck = false;
-                                timeOutOfTrade = DateTime.Now.AddSeconds(timeForKeepAlive);
                                 Thread.Sleep(timeForKeepAlive * 1000);
                                 if (!isTradeConnectedByCheck)
                                 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -9,6 +8,9 @@ using CSharpLib;
 using Tradex.API.ProtoBufNet;
 using TradingPlatformCommons;
 using Xunit;
+
+// The checker threads sleep between passes, so most tests wait; let them wait side by side.
+[assembly: CollectionBehavior(MaxParallelThreads = 8)]
 
 namespace CSharpLib.Tests
 {
@@ -28,6 +30,25 @@ namespace CSharpLib.Tests
         }
 
         public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+
+        /// <summary>A Tradexapi with prefix "P" and seed 7, as a host creates it, connected by ConnectTrade to this peer.</summary>
+        public ITradeAPI Trade(Recorder recorder)
+        {
+            ITradeAPI api = new Tradexapi(recorder, "P", 7);
+            api.ConnectTrade("127.0.0.1", Port);
+            Accept();
+            recorder.Next("OnHostConnected");
+            return api;
+        }
+
+        public ITradeAPI Market(Recorder recorder)
+        {
+            ITradeAPI api = new Tradexapi(recorder, "P", 7);
+            api.ConnectMarket("127.0.0.1", Port);
+            Accept();
+            recorder.Next("OnPriceConnected");
+            return api;
+        }
 
         public void Accept()
         {

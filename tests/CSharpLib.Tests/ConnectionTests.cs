@@ -1,0 +1,73 @@
+using System.Threading.Tasks;
+using TradingPlatformCommons;
+using Xunit;
+
+namespace CSharpLib.Tests
+{
+    public class TradeConnectionTests
+    {
+        [Fact]
+        public void DisconnectTradeClosesOnceAndConnectTradeConnectsAgain()
+        {
+            using (Peer peer = new Peer())
+            {
+                Recorder recorder = new Recorder();
+                ITradeAPI api = peer.Trade(recorder);
+                api.DisconnectTrade();
+                recorder.Next("OnHostDisconnected");
+                Assert.Null(peer.ReadFrame());
+
+                api.ConnectTrade("127.0.0.1", peer.Port);
+                peer.Accept();
+                recorder.Next("OnHostConnected");
+            }
+        }
+    }
+
+    public class MarketConnectionTests
+    {
+        [Fact]
+        public void DisconnectMarketClosesOnceAndConnectMarketConnectsAgain()
+        {
+            using (Peer peer = new Peer())
+            {
+                Recorder recorder = new Recorder();
+                ITradeAPI api = peer.Market(recorder);
+                api.DisconnectMarket();
+                recorder.Next("OnPriceDisconnected");
+                Assert.Null(peer.ReadFrame());
+
+                api.ConnectMarket("127.0.0.1", peer.Port);
+                peer.Accept();
+                recorder.Next("OnPriceConnected");
+            }
+        }
+    }
+
+    public class KeepAliveTests
+    {
+        [Fact]
+        public void AnsweredKeepAliveKeepsTheConnectionAndUnansweredOneRebuildsIt()
+        {
+            using (Peer answering = new Peer())
+            using (Peer silent = new Peer())
+            {
+                Recorder silentRecorder = new Recorder();
+                Task<ITradeAPI> silentApi = Task.Run(() => silent.Trade(silentRecorder));
+                Recorder recorder = new Recorder();
+                answering.Trade(recorder);
+
+                Assert.Equal("#0000000010#KeepAlive\n", answering.ReadFrame());
+                answering.Write("ACKKeepAlive");
+                Assert.Equal("#0000000010#KeepAlive\n", answering.ReadFrame());
+                Assert.True(recorder.IsEmpty);
+
+                silentApi.Wait();
+                Assert.Equal("#0000000010#KeepAlive\n", silent.ReadFrame());
+                silentRecorder.Next("OnHostDisconnected");
+                silent.Accept();
+                silentRecorder.Next("OnHostConnected");
+            }
+        }
+    }
+}
