@@ -231,13 +231,9 @@ namespace Gateway
                     order.Status = "Cancelled";
                     Send(connection, OrderUpdate(order));
                 }
-                else if (Lots(Field(fields, "Quantity")) < 1)
-                {
-                    Send(connection, OrderUpdate(order) + FIELD_DELIMITER + "Error=Quantity must be a whole number above 0");
-                }
                 else
                 {
-                    order.Fields["Quantity"] = fields["Quantity"];
+                    order.Fields["Quantity"] = Field(fields, "Quantity");
                     order.Fields["Price1"] = Field(fields, "Price1") ?? string.Empty;
                     order.Fields.Remove("Price2");
                     if (!string.IsNullOrEmpty(Field(fields, "Price2")))
