@@ -22,7 +22,8 @@ namespace CSharpLib
         private string apiID;
         /// <summary>
         /// Serializes the public calls, so seed increments and the frames they write do not
-        /// interleave with each other.
+        /// interleave with each other. The checkers take it too for their keep-alives and
+        /// resubscriptions.
         /// </summary>
         private object APILock = new object();
         /// <summary>
@@ -399,8 +400,8 @@ namespace CSharpLib
         /// <param name="price2">价格2(触发后的限定价格)</param>
         public ReturnedStatus AmendOrder(string clientOrderID,string traderAccount , OrderTypes orderType , int lots , string price1 , string price2)
         {
-            // Sends ClientOrderID, Quantity, Price1 and, when not empty, Price2. Success means
-            // only that the frame was written.
+            // Sends ClientOrderID, Quantity, OrderType, Price1 and, when not empty, Price2.
+            // Success means only that the frame was written.
             lock(APILock){
                 ReturnedStatus status = new ReturnedStatus();
                 status.IsSuccess = true;
@@ -411,6 +412,7 @@ namespace CSharpLib
                         string output = "AmendOrder" + FIELD_DELIMITER
                             + "ClientOrderID=" + clientOrderID + FIELD_DELIMITER
                             + "Quantity=" + lots.ToString() + FIELD_DELIMITER
+                            + "OrderType=" + orderType.ToString() + FIELD_DELIMITER
                             + "Price1=" + price1;
                         if (!string.IsNullOrEmpty(price2))
                         {
@@ -560,6 +562,15 @@ namespace CSharpLib
                         marketClient.Close();
                         itradeAPIListener.OnPriceDisconnected(this);
                         DoConnectMarket(ip , port);
+                        lock(APILock)
+                        lock(subscriptionCounts)
+                        {
+                            foreach (string key in subscriptionCounts.Keys)
+                            {
+                                string[] split = key.Split('\\');
+                                DoSubscribePrice(split[0], split[1], split[2], true);
+                            }
+                        }
                     }
                     else
                     {
@@ -585,7 +596,7 @@ namespace CSharpLib
                                 timeOutOfMarket = DateTime.Now.AddSeconds(timeForKeepAlive);
                                 if (marketStream != null)
                                 {
-                                    lock (marketStream)
+                                    lock (APILock)
                                     {
                                         marketStream.Write(byteArray, 0, byteArray.Length);
                                     }
@@ -603,6 +614,7 @@ namespace CSharpLib
                                         // connection. A key is split back into exchange, contract
                                         // and date at '\', so a name containing '\' is split
                                         // wrongly.
+                                        lock(APILock)
                                         lock(subscriptionCounts)
                                         {
                                             foreach (string key in subscriptionCounts.Keys)
@@ -623,6 +635,7 @@ namespace CSharpLib
                             DoConnectMarket(ip , port);
                             if (marketClient != null)
                             {
+                                lock(APILock)
                                 lock(subscriptionCounts)
                                 {
                                     foreach (string key in subscriptionCounts.Keys)
@@ -645,6 +658,7 @@ namespace CSharpLib
                         DoConnectMarket(ip, port);
                         if (marketClient != null)
                         {
+                            lock(APILock)
                             lock(subscriptionCounts)
                             {
                                 foreach (string key in subscriptionCounts.Keys)
@@ -714,7 +728,7 @@ namespace CSharpLib
                                 timeOutOfTrade = DateTime.Now.AddSeconds(timeForKeepAlive);
                                 if (tradeStream != null)
                                 {
-                                    lock (tradeStream)
+                                    lock (APILock)
                                     {
                                         tradeStream.Write(byteArray, 0, byteArray.Length);
                                     }
@@ -924,9 +938,9 @@ namespace CSharpLib
                         // result - 1 drops the trailing '\n', so the message text never ends with
                         // it.
                         string message = Encoding.UTF8.GetString(buffer, 12, result - 1);
-                        // An ACKKeepAlive that arrives by the deadline set when the keep-alive was
-                        // sent clears the pending check. It is consumed here and never reaches the
-                        // listener.
+                        // An ACKKeepAlive clears the pending check, whether it arrives by the
+                        // deadline set when the keep-alive was sent or after it. It is consumed
+                        // here, reading goes on, and it never reaches the listener.
                         if (DateTime.Now.CompareTo(timeOutOfTrade) <= 0 && message.StartsWith("ACKKeepAlive"))
                         {
                             isTradeConnectedByCheck = true;
@@ -939,7 +953,11 @@ namespace CSharpLib
                         else if (DateTime.Now.CompareTo(timeOutOfTrade) > 0 && message.StartsWith("ACKKeepAlive"))
                         {
                             isTradeConnectedByCheck = true;
-                            return;
+                            for (int i = 0; i < memStream.Position - 12 - result; i++)
+                            {
+                                buffer[i] = buffer[i + 12 + result];
+                            }
+                            memStream.Position = memStream.Position - 12 - result;
                         }
                         else
                         {
@@ -1693,7 +1711,11 @@ namespace CSharpLib
                         else if (DateTime.Now.CompareTo(timeOutOfMarket) > 0 && message.StartsWith("ACKKeepAlive"))
                         {
                             isMarketConnectedByCheck = true;
-                            return;
+                            for (int i = 0; i < memStream.Position - 12 - result; i++)
+                            {
+                                buffer[i] = buffer[i + 12 + result];
+                            }
+                            memStream.Position = memStream.Position - 12 - result;
                         }
                         else
                         {
@@ -1897,9 +1919,9 @@ namespace CSharpLib
 
         private string TranslateOCFlag(OrderOpenOrClose OC)
         {
-            // Anything other than OPEN, CLOSE and CLOSE_TODAY goes out as "AUTO". Incoming
-            // OpenClose values map "A", not "AUTO", back to AUTO.
-            string OCflag = "AUTO";
+            // Anything other than OPEN, CLOSE and CLOSE_TODAY goes out as "A", the code that
+            // incoming OpenClose values map back to AUTO.
+            string OCflag = "A";
             if (OC == OrderOpenOrClose.OPEN)
             {
                 OCflag = "O";
@@ -1914,7 +1936,7 @@ namespace CSharpLib
             }
             else
             {
-                OCflag = "AUTO";
+                OCflag = "A";
             }
             return OCflag;
         }

@@ -44,6 +44,8 @@ namespace Gateway
         // Contract to its latest PriceUpdate line, and to the price of that line's Last.
         static readonly Dictionary<string, string> priceLines = new Dictionary<string, string>();
         static readonly Dictionary<string, string> lastPrices = new Dictionary<string, string>();
+        // The order types as SendOrder and AmendOrder name them, and as OrderUpdate names them.
+        static readonly Dictionary<string, string> types = new Dictionary<string, string> { { "LIMIT", "Limit" }, { "MARKET", "Market" }, { "STOP_MARKET", "Stop" }, { "STOP_LIMIT", "StopLimit" } };
         static int serverOrderSeed, fillSeed;
 
         static int Main(string[] args)
@@ -234,6 +236,10 @@ namespace Gateway
                 else
                 {
                     order.Fields["Quantity"] = Field(fields, "Quantity");
+                    if (fields.ContainsKey("OrderType"))
+                    {
+                        order.Fields["OrderType"] = types.ContainsKey(fields["OrderType"]) ? types[fields["OrderType"]] : fields["OrderType"];
+                    }
                     order.Fields["Price1"] = Field(fields, "Price1") ?? string.Empty;
                     order.Fields.Remove("Price2");
                     if (!string.IsNullOrEmpty(Field(fields, "Price2")))
@@ -255,7 +261,6 @@ namespace Gateway
         {
             Order order = new Order { Status = "Working" };
             string orderType = Field(fields, "OrderType");
-            Dictionary<string, string> types = new Dictionary<string, string> { { "LIMIT", "Limit" }, { "MARKET", "Market" }, { "STOP_MARKET", "Stop" }, { "STOP_LIMIT", "StopLimit" } };
             order.Fields["ClientOrderID"] = Field(fields, "ClientOrderID");
             order.Fields["ServerOrderID"] = "S" + (++serverOrderSeed);
             order.Fields["Contract"] = Field(fields, "Contract");
@@ -271,7 +276,7 @@ namespace Gateway
                 order.Fields["Price2"] = fields["Price2"];
             }
             order.Fields["OrderType"] = orderType != null && types.ContainsKey(orderType) ? types[orderType] : orderType;
-            order.Fields["OpenClose"] = Field(fields, "OpenClose") == "AUTO" ? "A" : Field(fields, "OpenClose");
+            order.Fields["OpenClose"] = Field(fields, "OpenClose");
             order.Fields["HedgeType"] = Field(fields, "HedgeType");
             string[] options = (Field(fields, "Options") ?? string.Empty).Split(SECOND_LEVEL_FIELD_DELIMITER);
             for (int i = 0; i + 1 < options.Length; i += 2)

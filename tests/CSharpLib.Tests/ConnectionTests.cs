@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using Tradex.API.ProtoBufNet;
 using TradingPlatformCommons;
 using Xunit;
 
@@ -67,6 +68,26 @@ namespace CSharpLib.Tests
                 silentRecorder.Next("OnHostDisconnected");
                 silent.Accept();
                 silentRecorder.Next("OnHostConnected");
+            }
+        }
+
+        [Fact]
+        public void AnAckKeepAliveWithNoKeepAlivePendingIsConsumedAndReadingGoesOn()
+        {
+            using (Peer trade = new Peer())
+            using (Peer market = new Peer())
+            {
+                Recorder recorder = new Recorder();
+                trade.Trade(recorder);
+                trade.Write("ACKKeepAlive");
+                trade.Write("OrderUpdate\u0001ClientOrderID=P-7");
+                Assert.Equal("P-7", recorder.Next<pbOrderInfo>("OnOrderUpdated").ClientOrderID);
+
+                Recorder prices = new Recorder();
+                market.Market(prices);
+                market.Write("ACKKeepAlive");
+                market.Write("PriceUpdate\u0001Contract=EX\\A\\1");
+                Assert.Equal("A", prices.Next<pbPriceInfo>("OnPriceUpdated").ContractName);
             }
         }
     }

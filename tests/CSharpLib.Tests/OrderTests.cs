@@ -27,7 +27,7 @@ namespace CSharpLib.Tests
                     OrderOpenOrClose.AUTO, PositionType.SPECULATION, new Dictionary<string, string> { { "C-Strategy", "S1" } }, out id);
                 Assert.Equal("P-8", id);
                 Assert.Equal("SendOrder\u0001ClientOrderID=P-8\u0001Contract=EX\\GOLD\\202612\u0001BuySell=SELL\u0001Quantity=1\u0001OrderType=MARKET"
-                    + "\u0001OpenClose=AUTO\u0001Price1=\u0001HedgeType=S\u0001Account=ACC\u0001Options=C-Strategy\u0002S1", peer.ReadCommand());
+                    + "\u0001OpenClose=A\u0001Price1=\u0001HedgeType=S\u0001Account=ACC\u0001Options=C-Strategy\u0002S1", peer.ReadCommand());
             }
         }
 
@@ -89,8 +89,8 @@ namespace CSharpLib.Tests
             using (Peer peer = new Peer())
             {
                 ITradeAPI api = peer.Trade(new Recorder());
-                Assert.True(api.AmendOrder("P-7", "ACC", OrderTypes.LIMIT, 5, "101", "100").IsSuccess);
-                Assert.Equal("AmendOrder\u0001ClientOrderID=P-7\u0001Quantity=5\u0001Price1=101\u0001Price2=100", peer.ReadCommand());
+                Assert.True(api.AmendOrder("P-7", "ACC", OrderTypes.STOP_LIMIT, 5, "101", "100").IsSuccess);
+                Assert.Equal("AmendOrder\u0001ClientOrderID=P-7\u0001Quantity=5\u0001OrderType=STOP_LIMIT\u0001Price1=101\u0001Price2=100", peer.ReadCommand());
             }
         }
 

@@ -28,6 +28,13 @@ namespace CSharpLib.Tests
                 Assert.True(api.UnsubscribePrice("EX", "B", "2", true).IsSuccess);
                 Assert.Equal("Subscribe\u0001Contract=EX\\B\\2", peer.ReadCommand());
                 Assert.Equal("Unsubscribe\u0001Contract=EX\\B\\2", peer.ReadCommand());
+
+                using (Peer moved = new Peer())
+                {
+                    api.ConnectMarket("127.0.0.1", moved.Port);
+                    moved.Accept();
+                    Assert.Equal("Subscribe\u0001Contract=EX\\A\\1", moved.ReadCommand());
+                }
             }
         }
 
