@@ -336,16 +336,16 @@ namespace CSharpLib
                              + "HedgeType=" + HF;
                         if (traderAccounts != null && traderAccounts.Count() > 0)
                         {
-                            string temStr = "";
+                            string accounts = "";
                             for (int i = 0; i < traderAccounts.Count(); i++)
                             {
-                                temStr += traderAccounts[i];
+                                accounts += traderAccounts[i];
                                 if (i < traderAccounts.Count() - 1)
                                 {
-                                    temStr += "|";
+                                    accounts += "|";
                                 }
                             }
-                            output += (FIELD_DELIMITER + "Account=" + temStr);
+                            output += (FIELD_DELIMITER + "Account=" + accounts);
                         }
                         if (!string.IsNullOrEmpty(price2))
                         {
@@ -537,11 +537,11 @@ namespace CSharpLib
                 // request.
                 if(stackMarketSockets.TryPeek(out socket))
                 {
-                    newIsWantToDisconnect = socket.IsWantToDisconnecet;
+                    newIsWantToDisconnect = socket.IsWantToDisconnect;
                     // A disconnect request yields ip null and port 0, so the address stored by
                     // DisconnectMarket is not used.
-                    ip = socket.IsWantToDisconnecet ? null : socket.IP;
-                    port = socket.IsWantToDisconnecet ? 0 : socket.Port;
+                    ip = socket.IsWantToDisconnect ? null : socket.IP;
+                    port = socket.IsWantToDisconnect ? 0 : socket.Port;
                     while (stackMarketSockets.TryPop(out socket)) ;
                 }
                 if (newIsWantToDisconnect)
@@ -687,11 +687,11 @@ namespace CSharpLib
             {
                 if (stackTradeSockets.TryPeek(out socket))
                 {
-                    newIsWantToDisconnect = socket.IsWantToDisconnecet;
+                    newIsWantToDisconnect = socket.IsWantToDisconnect;
                     // A disconnect request yields ip null and port 0, so the address stored by
                     // DisconnectTrade is not used.
-                    ip = socket.IsWantToDisconnecet ? null : socket.IP;
-                    port = socket.IsWantToDisconnecet ? 0 : socket.Port;
+                    ip = socket.IsWantToDisconnect ? null : socket.IP;
+                    port = socket.IsWantToDisconnect ? 0 : socket.Port;
                     while (stackTradeSockets.TryPop(out socket)) ;
                 }
                 if (newIsWantToDisconnect)
@@ -768,9 +768,9 @@ namespace CSharpLib
         /// last address tried even when it fails. If the constructor throws, the error is only
         /// traced, and tradeClient and tradeStream keep their previous values.
         /// </summary>
-        private void DoConnectTrade(String iP, int port)
+        private void DoConnectTrade(String ip, int port)
         {
-            tradeIP = iP;
+            tradeIP = ip;
             tradePort = port;
             try
             {
@@ -801,9 +801,9 @@ namespace CSharpLib
         /// Same as DoConnectTrade for the market connection. On failure, marketClient and
         /// marketStream keep their previous values.
         /// </summary>
-        private void DoConnectMarket(String iP, int port)
+        private void DoConnectMarket(String ip, int port)
         {
-            marketIP = iP;
+            marketIP = ip;
             marketPort = port;
             try
             {
@@ -920,7 +920,7 @@ namespace CSharpLib
                 byte[] buffer = memStream.GetBuffer();
                 while (true)
                 {
-                    int result = 0;
+                    int payloadLength = 0;
                     if ((memStream.Position >= 12))
                     {
                         // The 12-byte header is '#', ten ASCII digits and '#'. Bytes 1 to 10 hold
@@ -928,36 +928,36 @@ namespace CSharpLib
                         // If the header is not all digits, int.Parse throws and control goes to
                         // the catch below, where no further BeginRead is issued on this
                         // connection.
-                        result = (int.Parse((Encoding.UTF8.GetString(buffer, 1, 10))));
+                        payloadLength = (int.Parse((Encoding.UTF8.GetString(buffer, 1, 10))));
                     }
-                    // Only a complete frame is taken. With result 30 the frame needs 12 + 30 = 42
-                    // bytes before Position. With fewer bytes the loop stops and waits for the
-                    // next read, which appends to the same memStream.
-                    if (result > 0 && (memStream.Position - 12 >= result))
+                    // Only a complete frame is taken. With payloadLength 30 the frame needs
+                    // 12 + 30 = 42 bytes before Position. With fewer bytes the loop stops and waits
+                    // for the next read, which appends to the same memStream.
+                    if (payloadLength > 0 && (memStream.Position - 12 >= payloadLength))
                     {
-                        // result - 1 drops the trailing '\n', so the message text never ends with
-                        // it.
-                        string message = Encoding.UTF8.GetString(buffer, 12, result - 1);
+                        // payloadLength - 1 drops the trailing '\n', so the message text never ends
+                        // with it.
+                        string message = Encoding.UTF8.GetString(buffer, 12, payloadLength - 1);
                         // An ACKKeepAlive clears the pending check, whether it arrives by the
                         // deadline set when the keep-alive was sent or after it. It is consumed
                         // here, reading goes on, and it never reaches the listener.
                         if (DateTime.Now.CompareTo(timeOutOfTrade) <= 0 && message.StartsWith("ACKKeepAlive"))
                         {
                             isTradeConnectedByCheck = true;
-                            for (int i = 0; i < memStream.Position - 12 - result; i++)
+                            for (int i = 0; i < memStream.Position - 12 - payloadLength; i++)
                             {
-                                buffer[i] = buffer[i + 12 + result];
+                                buffer[i] = buffer[i + 12 + payloadLength];
                             }
-                            memStream.Position = memStream.Position - 12 - result;
+                            memStream.Position = memStream.Position - 12 - payloadLength;
                         }
                         else if (DateTime.Now.CompareTo(timeOutOfTrade) > 0 && message.StartsWith("ACKKeepAlive"))
                         {
                             isTradeConnectedByCheck = true;
-                            for (int i = 0; i < memStream.Position - 12 - result; i++)
+                            for (int i = 0; i < memStream.Position - 12 - payloadLength; i++)
                             {
-                                buffer[i] = buffer[i + 12 + result];
+                                buffer[i] = buffer[i + 12 + payloadLength];
                             }
-                            memStream.Position = memStream.Position - 12 - result;
+                            memStream.Position = memStream.Position - 12 - payloadLength;
                         }
                         else
                         {
@@ -973,19 +973,19 @@ namespace CSharpLib
                             // "OrderUpdate\x01ClientOrderID=P-7\x01Status=Working" becomes
                             // [OrderUpdate, ClientOrderID, P-7, Status, Working]. The loops below
                             // read this as key/value pairs from index 1.
-                            string[] infoA = message.Split(FIELD_DELIMITER);
+                            string[] fields = message.Split(FIELD_DELIMITER);
                             List<String> infos = new List<string>();
-                            for (int i = 0; i < infoA.Length; i++)
+                            for (int i = 0; i < fields.Length; i++)
                             {
                                 if (i != 0)
                                 {
-                                    string[] dice = infoA[i].Split(new char[] { '=' }, 2);
-                                    infos.Add(dice[0]);
-                                    infos.Add(dice.Length > 1 ? dice[1] : string.Empty);
+                                    string[] keyAndValue = fields[i].Split(new char[] { '=' }, 2);
+                                    infos.Add(keyAndValue[0]);
+                                    infos.Add(keyAndValue.Length > 1 ? keyAndValue[1] : string.Empty);
                                 }
                                 else
                                 {
-                                    infos.Add(infoA[i]);
+                                    infos.Add(fields[i]);
                                 }
                             }
                             string[] messages = infos.ToArray();
@@ -1057,15 +1057,15 @@ namespace CSharpLib
                                 }
                             }
                             // Moves the bytes after this frame to the front. With Position 50 and
-                            // result 30, 8 bytes remain; they go to offsets 0 to 7 and Position
-                            // becomes 8. Position, not Length, marks the end of unread data.
+                            // payloadLength 30, 8 bytes remain; they go to offsets 0 to 7 and
+                            // Position becomes 8. Position, not Length, marks the end of unread data.
                             // Length stays at its high-water mark and later writes overwrite from
                             // Position.
-                            for (int i = 0; i < memStream.Position - 12 - result; i++)
+                            for (int i = 0; i < memStream.Position - 12 - payloadLength; i++)
                             {
-                                buffer[i] = buffer[i + 12 + result];
+                                buffer[i] = buffer[i + 12 + payloadLength];
                             }
-                            memStream.Position = memStream.Position - 12 - result;
+                            memStream.Position = memStream.Position - 12 - payloadLength;
                         }
 
                     }
@@ -1465,13 +1465,13 @@ namespace CSharpLib
                     }
                 case "Balance":
                     {
-                        double outInfo;
+                        double balance;
                         // TryParse uses the current culture. A value it cannot parse leaves the
                         // field at its prior value, and the same holds for the other numeric
                         // fields.
-                        if (double.TryParse(accountValue, out outInfo))
+                        if (double.TryParse(accountValue, out balance))
                         {
-                            accountInfo.Balance = outInfo;
+                            accountInfo.Balance = balance;
                         }
                         break;
                     }
@@ -1691,31 +1691,31 @@ namespace CSharpLib
                 byte[] buffer = memStream.GetBuffer();
                 while (true)
                 {
-                    int result = 0;
+                    int payloadLength = 0;
                     if ((memStream.Position >= 12))
                     {
-                        result = int.Parse(Encoding.UTF8.GetString(buffer, 1, 10));
+                        payloadLength = int.Parse(Encoding.UTF8.GetString(buffer, 1, 10));
                     }
-                    if (result > 0 && (memStream.Position - 12 >= result))
+                    if (payloadLength > 0 && (memStream.Position - 12 >= payloadLength))
                     {
-                        string message = Encoding.UTF8.GetString(buffer, 12, result - 1);
+                        string message = Encoding.UTF8.GetString(buffer, 12, payloadLength - 1);
                         if (DateTime.Now.CompareTo(timeOutOfMarket) <= 0 && message.StartsWith("ACKKeepAlive"))
                         {
                             isMarketConnectedByCheck = true;
-                            for (int i = 0; i < memStream.Position - 12 - result; i++)
+                            for (int i = 0; i < memStream.Position - 12 - payloadLength; i++)
                             {
-                                buffer[i] = buffer[i + 12 + result];
+                                buffer[i] = buffer[i + 12 + payloadLength];
                             }
-                            memStream.Position = memStream.Position - 12 - result;
+                            memStream.Position = memStream.Position - 12 - payloadLength;
                         }
                         else if (DateTime.Now.CompareTo(timeOutOfMarket) > 0 && message.StartsWith("ACKKeepAlive"))
                         {
                             isMarketConnectedByCheck = true;
-                            for (int i = 0; i < memStream.Position - 12 - result; i++)
+                            for (int i = 0; i < memStream.Position - 12 - payloadLength; i++)
                             {
-                                buffer[i] = buffer[i + 12 + result];
+                                buffer[i] = buffer[i + 12 + payloadLength];
                             }
-                            memStream.Position = memStream.Position - 12 - result;
+                            memStream.Position = memStream.Position - 12 - payloadLength;
                         }
                         else
                         {
@@ -1754,13 +1754,13 @@ namespace CSharpLib
                             }
                             //PriceUpdate%Contract=TOCOM\GOLD\201109%Last=114-70,102915%Bid=113-1,100104,114-80,100100%Offer=114-100,100034,114-130,100086%Open=%High=116-1%Low=111-0%Close=%Total=1346596%DeleteState=
 
-                            for (int i = 0; i < memStream.Position - 12 - result; i++)
+                            for (int i = 0; i < memStream.Position - 12 - payloadLength; i++)
                             {
-                                buffer[i] = buffer[i + 12 + result];
+                                buffer[i] = buffer[i + 12 + payloadLength];
                             }
                             // Same shift of leftover bytes as in ProcessTradeMessage. Position
                             // ends at the count of unread bytes.
-                            memStream.Position = memStream.Position - 12 - result;
+                            memStream.Position = memStream.Position - 12 - payloadLength;
                         }
 
                     }
@@ -2001,19 +2001,19 @@ namespace CSharpLib
         #endregion
 
         /// <summary>
-        /// A connection request queued for a checker thread. When IsWantToDisconnecet is true the
+        /// A connection request queued for a checker thread. When IsWantToDisconnect is true the
         /// request means close, and IP and Port are ignored.
         /// </summary>
         class SocketConnection
         {
             public string IP { get; set; }
             public int Port { get; set; }
-            public bool IsWantToDisconnecet { get; set; }
+            public bool IsWantToDisconnect { get; set; }
             public SocketConnection(string ip , int port , bool isDisconn)
             {
                 IP=ip;
                 Port=port;
-                IsWantToDisconnecet=isDisconn;
+                IsWantToDisconnect=isDisconn;
             }
         }
 
