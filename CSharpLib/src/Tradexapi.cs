@@ -197,7 +197,7 @@ namespace CSharpLib
                 string OCflag = TranslateOCFlag(OC);
                 try
                 {
-                    if ((tradeStream != null))
+                    if (tradeStream != null)
                     {
                         // The ID is prefix + "-" + seed, and the seed only changes under APILock.
                         // With prefix "P" and seed 7 this gives "P-7", and the next call gets
@@ -242,11 +242,11 @@ namespace CSharpLib
                         // zero-padded to ten digits, then '#'. The length counts bytes, not chars,
                         // so a non-ASCII character adds more than one.
                         // "CancelOrder\x01ClientOrderID=P-7\n" is 30 bytes and gets
-                        // "#0000000030#". ASCIIEncoding.UTF8 is Encoding.UTF8.
-                        output = "#" + (ASCIIEncoding.UTF8.GetBytes(output).Length).ToString("0000000000") + "#" + output;
+                        // "#0000000030#".
+                        output = "#" + Encoding.UTF8.GetBytes(output).Length.ToString("0000000000") + "#" + output;
                         // Writes the whole frame, order fields included, to the trace listeners.
                         Trace.WriteLine(output);
-                        byte[] bytes = ASCIIEncoding.UTF8.GetBytes(output);
+                        byte[] bytes = Encoding.UTF8.GetBytes(output);
                         tradeStream.Write(bytes, 0, bytes.Length);
                     }
                     else
@@ -322,7 +322,7 @@ namespace CSharpLib
                 }
                 try
                 {
-                    if ((tradeStream != null))
+                    if (tradeStream != null)
                     {
                         clientOrderID = oidPrefix + "-" + (oidSeed++).ToString();
                         string output = "SendOrder" + FIELD_DELIMITER
@@ -364,9 +364,9 @@ namespace CSharpLib
                         }
 
                         output += '\n';
-                        output = "#" + (ASCIIEncoding.UTF8.GetBytes(output).Length).ToString("0000000000") + "#" + output;
+                        output = "#" + Encoding.UTF8.GetBytes(output).Length.ToString("0000000000") + "#" + output;
                         Trace.WriteLine(output);
-                        byte[] bytes = ASCIIEncoding.UTF8.GetBytes(output);
+                        byte[] bytes = Encoding.UTF8.GetBytes(output);
                         tradeStream.Write(bytes, 0, bytes.Length);
                     }
                     else
@@ -407,7 +407,7 @@ namespace CSharpLib
                 status.IsSuccess = true;
                 try
                 {
-                    if ((tradeStream != null))
+                    if (tradeStream != null)
                     {
                         string output = "AmendOrder" + FIELD_DELIMITER
                             + "ClientOrderID=" + clientOrderID + FIELD_DELIMITER
@@ -419,8 +419,8 @@ namespace CSharpLib
                             output += (FIELD_DELIMITER + "Price2=" + price2);
                         }
                         output += '\n';
-                        output = "#" + (ASCIIEncoding.UTF8.GetBytes(output).Length).ToString("0000000000") + "#" + output;
-                        byte[] bytes = ASCIIEncoding.UTF8.GetBytes(output);
+                        output = "#" + Encoding.UTF8.GetBytes(output).Length.ToString("0000000000") + "#" + output;
+                        byte[] bytes = Encoding.UTF8.GetBytes(output);
                         tradeStream.Write(bytes, 0, bytes.Length);
                     }
                     else
@@ -450,13 +450,13 @@ namespace CSharpLib
                 status.IsSuccess = true;
                 try
                 {
-                    if ((tradeStream != null))
+                    if (tradeStream != null)
                     {
                         string output = "CancelOrder" + FIELD_DELIMITER
                             + "ClientOrderID=" + clientOrderID;
                         output += '\n';
-                        output = "#" + (ASCIIEncoding.UTF8.GetBytes(output).Length).ToString("0000000000") + "#" + output;
-                        byte[] bytes = ASCIIEncoding.UTF8.GetBytes(output);
+                        output = "#" + Encoding.UTF8.GetBytes(output).Length.ToString("0000000000") + "#" + output;
+                        byte[] bytes = Encoding.UTF8.GetBytes(output);
                         tradeStream.Write(bytes, 0, bytes.Length);
                     }
                     else
@@ -577,17 +577,16 @@ namespace CSharpLib
                         bool isConnected = marketClient.Connected;
                         if (isConnected)
                         {
-                            DateTime now = DateTime.Now;
                             // lastMarketReceiveTime starts at DateTime.MinValue. A connection that
                             // has received nothing yet therefore gets a keep-alive on the first
                             // pass.
-                            if (now.CompareTo(lastMarketReceiveTime.AddSeconds(timeForKeepAlive)) >= 0)
+                            if (DateTime.Now.CompareTo(lastMarketReceiveTime.AddSeconds(timeForKeepAlive)) >= 0)
                             {
                                 string cmd = "KeepAlive\n";
                                 // Framed like every outgoing command. "KeepAlive\n" is 10 bytes,
                                 // giving "#0000000010#KeepAlive\n".
-                                cmd = "#" + (ASCIIEncoding.UTF8.GetBytes(cmd).Length).ToString("0000000000") + "#" + cmd;
-                                byte[] byteArray = ASCIIEncoding.UTF8.GetBytes(cmd);
+                                cmd = "#" + Encoding.UTF8.GetBytes(cmd).Length.ToString("0000000000") + "#" + cmd;
+                                byte[] byteArray = Encoding.UTF8.GetBytes(cmd);
                                 // Cleared before sending, and set again by ProcessMarketMessage
                                 // when an ACKKeepAlive arrives. With timeForKeepAlive at 5, the
                                 // gateway has 5 seconds to answer before the connection is closed
@@ -719,8 +718,8 @@ namespace CSharpLib
                             if (DateTime.Now.CompareTo(lastTradeReceiveTime.AddSeconds(timeForKeepAlive)) >= 0)
                             {
                                 string cmd = "KeepAlive\n";
-                                cmd = "#" + (ASCIIEncoding.UTF8.GetBytes(cmd).Length).ToString("0000000000") + "#" + cmd;
-                                byte[] byteArray = ASCIIEncoding.UTF8.GetBytes(cmd);
+                                cmd = "#" + Encoding.UTF8.GetBytes(cmd).Length.ToString("0000000000") + "#" + cmd;
+                                byte[] byteArray = Encoding.UTF8.GetBytes(cmd);
                                 // Cleared before sending, and set again by ProcessTradeMessage on
                                 // ACKKeepAlive. If no ACK arrives within timeForKeepAlive seconds,
                                 // the client is closed and rebuilt.
@@ -834,13 +833,13 @@ namespace CSharpLib
             status.IsSuccess = true;
             try
             {
-                if ((marketStream != null))
+                if (marketStream != null)
                 {
                     string output = "Subscribe" + FIELD_DELIMITER
                         + "Contract=" + exchangeName + "\\" + contractName + "\\" + contractDate;
                     output += '\n';
-                    output = "#" + (ASCIIEncoding.UTF8.GetBytes(output).Length).ToString("0000000000") + "#" + output;
-                    byte[] bytes = ASCIIEncoding.UTF8.GetBytes(output);
+                    output = "#" + Encoding.UTF8.GetBytes(output).Length.ToString("0000000000") + "#" + output;
+                    byte[] bytes = Encoding.UTF8.GetBytes(output);
                     marketStream.Write(bytes, 0, bytes.Length);
                 }
                 else
@@ -863,13 +862,13 @@ namespace CSharpLib
             status.IsSuccess = true;
             try
             {
-                if ((marketStream != null))
+                if (marketStream != null)
                 {
                     string output = "Unsubscribe" + FIELD_DELIMITER
                                              + "Contract=" + exchangeName + "\\" + contractName + "\\" + contractDate;
                     output += '\n';
-                    output = "#" + (ASCIIEncoding.UTF8.GetBytes(output).Length).ToString("0000000000") + "#" + output;
-                    byte[] bytes = ASCIIEncoding.UTF8.GetBytes(output);
+                    output = "#" + Encoding.UTF8.GetBytes(output).Length.ToString("0000000000") + "#" + output;
+                    byte[] bytes = Encoding.UTF8.GetBytes(output);
                     marketStream.Write(bytes, 0, bytes.Length);
                 }
                 else
@@ -889,7 +888,7 @@ namespace CSharpLib
         private void ProcessTradeMessage(IAsyncResult iar)
         {
             BeginReadInfo readInfo = iar.AsyncState as BeginReadInfo;
-            if ((readInfo == null))
+            if (readInfo == null)
             {
                 return;
             }
@@ -900,14 +899,14 @@ namespace CSharpLib
             TcpClient client = readInfo.Client;
             // A callback from a TcpClient that the checker has since replaced is dropped here. No
             // new BeginRead is issued for it, so its read chain ends.
-            if ((client != tradeClient))
+            if (client != tradeClient)
             {
                 return;
             }
             try
             {
                 int counts = netStream.EndRead(iar);
-                if ((counts == 0))
+                if (counts == 0)
                 {
                     client.Close();
                     itradeAPIListener.OnHostDisconnected(this);
@@ -921,14 +920,14 @@ namespace CSharpLib
                 while (true)
                 {
                     int payloadLength = 0;
-                    if ((memStream.Position >= 12))
+                    if (memStream.Position >= 12)
                     {
                         // The 12-byte header is '#', ten ASCII digits and '#'. Bytes 1 to 10 hold
                         // the payload length in bytes, and that length includes the trailing '\n'.
                         // If the header is not all digits, int.Parse throws and control goes to
                         // the catch below, where no further BeginRead is issued on this
                         // connection.
-                        payloadLength = (int.Parse((Encoding.UTF8.GetString(buffer, 1, 10))));
+                        payloadLength = int.Parse(Encoding.UTF8.GetString(buffer, 1, 10));
                     }
                     // Only a complete frame is taken. With payloadLength 30 the frame needs
                     // 12 + 30 = 42 bytes before Position. With fewer bytes the loop stops and waits
@@ -1665,7 +1664,7 @@ namespace CSharpLib
         private void ProcessMarketMessage(IAsyncResult iar)
         {
             BeginReadInfo readInfo = iar.AsyncState as BeginReadInfo;
-            if ((readInfo == null))
+            if (readInfo == null)
             {
                 return;
             }
@@ -1674,14 +1673,14 @@ namespace CSharpLib
             NetworkStream netStream = readInfo.NetStream;
             MemoryStream memStream = readInfo.MemStream;
             TcpClient client = readInfo.Client;
-            if ((client != marketClient))
+            if (client != marketClient)
             {
                 return;
             }
             try
             {
                 int counts = netStream.EndRead(iar);
-                if ((counts == 0))
+                if (counts == 0)
                 {
                     client.Close();
                     itradeAPIListener.OnPriceDisconnected(this);
@@ -1692,7 +1691,7 @@ namespace CSharpLib
                 while (true)
                 {
                     int payloadLength = 0;
-                    if ((memStream.Position >= 12))
+                    if (memStream.Position >= 12)
                     {
                         payloadLength = int.Parse(Encoding.UTF8.GetString(buffer, 1, 10));
                     }
@@ -1842,7 +1841,7 @@ namespace CSharpLib
                     }
                 case "Last":
                     {
-                        if (!((string.IsNullOrEmpty(priceValue))))
+                        if (!string.IsNullOrEmpty(priceValue))
                         {
                             string[] last = priceValue.Split(',');
                             // Last is "volume,price", so "12,100.5" gives Volume 12 and Price
@@ -2038,7 +2037,7 @@ namespace CSharpLib
         }
 
         private string oidPrefix;//报单编号前缀
-        private Int32 oidSeed; //报单编号种子
+        private int oidSeed; //报单编号种子
         private TcpClient tradeClient;
 
         private TcpClient marketClient;
