@@ -940,16 +940,7 @@ namespace CSharpLib
                         // An ACKKeepAlive clears the pending check, whether it arrives by the
                         // deadline set when the keep-alive was sent or after it. It is consumed
                         // here, reading goes on, and it never reaches the listener.
-                        if (DateTime.Now.CompareTo(timeOutOfTrade) <= 0 && message.StartsWith("ACKKeepAlive"))
-                        {
-                            isTradeConnectedByCheck = true;
-                            for (int i = 0; i < memStream.Position - 12 - payloadLength; i++)
-                            {
-                                buffer[i] = buffer[i + 12 + payloadLength];
-                            }
-                            memStream.Position = memStream.Position - 12 - payloadLength;
-                        }
-                        else if (DateTime.Now.CompareTo(timeOutOfTrade) > 0 && message.StartsWith("ACKKeepAlive"))
+                        if (message.StartsWith("ACKKeepAlive"))
                         {
                             isTradeConnectedByCheck = true;
                             for (int i = 0; i < memStream.Position - 12 - payloadLength; i++)
@@ -1698,16 +1689,7 @@ namespace CSharpLib
                     if (payloadLength > 0 && (memStream.Position - 12 >= payloadLength))
                     {
                         string message = Encoding.UTF8.GetString(buffer, 12, payloadLength - 1);
-                        if (DateTime.Now.CompareTo(timeOutOfMarket) <= 0 && message.StartsWith("ACKKeepAlive"))
-                        {
-                            isMarketConnectedByCheck = true;
-                            for (int i = 0; i < memStream.Position - 12 - payloadLength; i++)
-                            {
-                                buffer[i] = buffer[i + 12 + payloadLength];
-                            }
-                            memStream.Position = memStream.Position - 12 - payloadLength;
-                        }
-                        else if (DateTime.Now.CompareTo(timeOutOfMarket) > 0 && message.StartsWith("ACKKeepAlive"))
+                        if (message.StartsWith("ACKKeepAlive"))
                         {
                             isMarketConnectedByCheck = true;
                             for (int i = 0; i < memStream.Position - 12 - payloadLength; i++)
